@@ -7,7 +7,6 @@ namespace Telviro.Common.Database.DatabaseLayer
 
 
 	using Telviro.Common.Base.CoreUtils;
-	using Telviro.Common.Base.DebugSupport;
 	using Telviro.Interfaces.Common.Database.DatabaseLayer;
 
 

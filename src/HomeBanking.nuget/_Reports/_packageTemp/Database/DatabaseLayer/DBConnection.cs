@@ -7,7 +7,6 @@ using System.Text;
 
 using Telviro.Interfaces.Common.Database.DatabaseLayer;
 using Telviro.Common.Base.CoreUtils;
-using Telviro.Common.Database.DatabaseLayer.CommandParameters;
 
 namespace Telviro.Common.Database.DatabaseLayer {
 /// <summary>

@@ -1,0 +1,128 @@
+// Jobs 1-3: connection settings, connections and transactions.
+using System.Collections;
+using System.Data;
+using System.Data.OracleClient;
+using System.IO;
+
+using Telviro.Common.Database.DatabaseLayer;
+using Telviro.Interfaces.Common.Database.DatabaseLayer;
+using Xunit;
+
+namespace DatabaseLayer.Tests {
+
+public class ConnectionTests {
+	private readonly CDataAccess m_oDataAccess = new CDataAccess();
+
+	public ConnectionTests() {
+		CTestDatabase.Init();
+	}
+
+	[Fact]
+	public void ConnectionString_IsBuiltForEachLibrary() {
+		CDBConnectionParams oParams = new CDBConnectionParams();
+		oParams.p_eDatabaseLib = EDatabaseLib.SqlClient;
+		oParams.p_sServer = "srv";
+		oParams.p_sDatabaseName = "db";
+		oParams.p_sUserName = "usr";
+		oParams.p_sPasswd = "pwd";
+		oParams.p_nTimeOut = 5;
+		oParams.p_nMinPoolSize = 1;
+		oParams.p_nMaxPoolSize = 7;
+		oParams.p_bPooling = false;
+		oParams.p_htAdditionalParams = new Hashtable { { "Application Name", "app" } };
+		Assert.Equal("Server=srv;Initial Catalog=db;User id=usr;Password=pwd;Connection Timeout=5;"
+			+ "Min Pool Size=1;Max Pool Size=7;Pooling=False;Application Name = \"app\";", oParams.GetConnectionString());
+
+		oParams.p_eDatabaseLib = EDatabaseLib.OLEDB;
+		Assert.Equal("Provider=SQLOLEDB;Data Source=srv;Initial Catalog=db;User id=usr;Password=pwd;"
+			+ "Connection Timeout=5;Application Name = \"app\";", oParams.GetConnectionString());
+		oParams.p_eDatabaseEngine = EDatabaseEngine.Oracle;
+		Assert.Equal("Provider=MSDAORA;Data Source=srv;User id=usr;Password=pwd;Connection Timeout=5;"
+			+ "Application Name = \"app\";", oParams.GetConnectionString());
+
+		oParams.p_eDatabaseLib = EDatabaseLib.Oracle;
+		Assert.Equal("Data Source=srv;User id=usr;Password=pwd;Application Name = \"app\";", oParams.GetConnectionString());
+		CDBConnectionParams oClone = oParams.Clone();
+		Assert.Equal(oParams.GetConnectionString(), oClone.GetConnectionString());
+		Assert.Equal(EDatabaseEngine.Oracle, oClone.p_eDatabaseEngine);
+
+		oParams.p_eDatabaseLib = EDatabaseLib.Unspecified;
+		CDatabaseException oException = Assert.Throws<CDatabaseException>(() => oParams.GetConnectionString());
+		Assert.Equal(CDatabaseException.EErrorCode.eUnspecifiedDatabaseLib, oException.p_eErrorCode);
+	}
+
+	[Fact]
+	public void DefaultConnection_OpensRunsAndCloses() {
+		using(CDBConnection dbcConnection = new CDBConnection()) {
+			dbcConnection.Open();
+			Assert.Equal(ConnectionState.Open, dbcConnection.p_oState);
+			Assert.Contains("oracle.db", dbcConnection.p_sConnectionString);
+			IDbCommand cmCommand = dbcConnection.CreateCommand();
+			cmCommand.CommandText = "SELECT 6 * 7";
+			Assert.Equal(42L, cmCommand.ExecuteScalar());
+			dbcConnection.Close();
+			Assert.Null(dbcConnection.p_cnConnection);
+		}
+	}
+
+	[Fact]
+	public void WrappedConnection_RunsInTheCallersTransaction() {
+		CTestDatabase.CreateTable("wrapped");
+		using(OracleConnection cnConnection = new OracleConnection(
+			CDBConnection.p_oDefaultConnectionParams.GetConnectionString())) {
+			cnConnection.Open();
+			IDbTransaction trTransaction = cnConnection.BeginTransaction();
+			using(CDBConnection dbcWrapper = new CDBConnection(cnConnection, trTransaction)) {
+				Assert.Equal(1, m_oDataAccess.ExecuteNonQuery("INSERT INTO wrapped VALUES (1, 'a')", dbcWrapper));
+			}
+			Assert.Equal(ConnectionState.Open, cnConnection.State);
+			trTransaction.Rollback();
+		}
+		Assert.Equal(0L, m_oDataAccess.ExecuteScalar("SELECT count(*) FROM wrapped"));
+	}
+
+	[Fact]
+	public void FailedOpen_ThrowsConnectionException_AndTurnsPoolingOffUntilAGoodOpen() {
+		CDBConnectionParams oBadParams = CTestDatabase.OracleParams(
+			Path.Combine(CTestDatabase.sm_sFolder, "missing", "none.db"));
+		CDBConnection dbcBad = new CDBConnection(oBadParams);
+		CDatabaseConnectionException oException = Assert.Throws<CDatabaseConnectionException>(() => dbcBad.Open());
+		Assert.Equal(CDatabaseException.EErrorCode.eConnection_OpenException, oException.p_eErrorCode);
+		Assert.IsType<OracleException>(oException.InnerException);
+		Assert.False(CDBConnection.p_oDefaultConnectionParams.p_bPooling);
+
+		using(CDBConnection dbcGood = new CDBConnection()) {
+			dbcGood.Open();
+		}
+		Assert.True(CDBConnection.p_oDefaultConnectionParams.p_bPooling);
+	}
+
+	[Fact]
+	public void UnknownDatabaseId_GivesUnspecifiedConnectionParameters() {
+		CDatabaseException oException = Assert.Throws<CDatabaseException>(() => new CDBConnection("no such database"));
+		CDatabaseException oCause = Assert.IsType<CDatabaseException>(oException.InnerException);
+		Assert.Equal(CDatabaseException.EErrorCode.eUnspecifiedConnectionParameters, oCause.p_eErrorCode);
+	}
+
+	[Fact]
+	public void Transactions_CommitRollbackAndRollbackOnDispose() {
+		CTestDatabase.CreateTable("tx");
+		using(CDBConnection dbcConnection = new CDBConnection()) {
+			dbcConnection.Open();
+			dbcConnection.BeginTransaction();
+			m_oDataAccess.ExecuteNonQuery("INSERT INTO tx VALUES (1, 'rolled back')", dbcConnection);
+			dbcConnection.RollbackTransaction();
+
+			dbcConnection.BeginTransaction(IsolationLevel.Serializable);
+			m_oDataAccess.ExecuteNonQuery("INSERT INTO tx VALUES (2, 'committed')", dbcConnection);
+			dbcConnection.CommitTransaction();
+
+			dbcConnection.BeginTransaction();
+			m_oDataAccess.ExecuteNonQuery("INSERT INTO tx VALUES (3, 'left open')", dbcConnection);
+		}
+		DataTable dtRows = m_oDataAccess.ExecuteDataTable("SELECT name FROM tx");
+		Assert.Single(dtRows.Rows);
+		Assert.Equal("committed", dtRows.Rows[0]["name"]);
+	}
+}
+}
