@@ -96,6 +96,8 @@ namespace Telviro.Common.Database.DatabaseLayer {
 			m_oValue = i_oParam.m_oValue;
 			m_nPrecision = i_oParam.m_nPrecision;
 			m_nScale = i_oParam.m_nScale;
+			m_nSize = i_oParam.m_nSize;
+			m_bIsNullable = i_oParam.m_bIsNullable;
 		}
 
 		/// <summary> Typ danych parametru. </summary>

@@ -98,6 +98,27 @@ public class ConnectionTests {
 	}
 
 	[Fact]
+	public void NamedDatabase_OpensItsOwnParameters_AndAFailedOpenLeavesTheDefaultPooling() {
+		CDBConnectionParams oSecond = CTestDatabase.OracleParams(Path.Combine(CTestDatabase.sm_sFolder, "second.db"));
+		oSecond.p_sDatabaseId = "second";
+		CDBConnection.SetInstanceConnectionParams(oSecond);
+		CDBConnectionParams oBroken = CTestDatabase.OracleParams(Path.Combine(CTestDatabase.sm_sFolder, "missing", "broken.db"));
+		oBroken.p_sDatabaseId = "broken";
+		CDBConnection.SetInstanceConnectionParams(oBroken);
+
+		using(CDBConnection dbcSecond = new CDBConnection("second")) {
+			dbcSecond.Open();
+			Assert.Contains("second.db", dbcSecond.p_sConnectionString);
+			m_oDataAccess.ExecuteNonQuery("CREATE TABLE only_in_second (id INTEGER)", dbcSecond);
+		}
+		Assert.Throws<CDatabaseException>(() => m_oDataAccess.ExecuteScalar("SELECT count(*) FROM only_in_second"));
+
+		Assert.Throws<CDatabaseConnectionException>(() => new CDBConnection("broken").Open());
+		Assert.True(CDBConnection.p_oDefaultConnectionParams.p_bPooling);
+		Assert.False(new CDBConnection("broken").p_oConnectionParams.p_bPooling);
+	}
+
+	[Fact]
 	public void UnknownDatabaseId_GivesUnspecifiedConnectionParameters() {
 		CDatabaseException oException = Assert.Throws<CDatabaseException>(() => new CDBConnection("no such database"));
 		CDatabaseException oCause = Assert.IsType<CDatabaseException>(oException.InnerException);

@@ -45,6 +45,24 @@ public class UpdateTableTests {
 	}
 
 	[Fact]
+	public void UpdateTable_FromSelect_SavesRows() {
+		DataTable dtTable = ChangedTable("fromselect");
+		m_oDataAccess.UpdateTable(dtTable, "SELECT id, name FROM fromselect");
+		Assert.Equal("1=A,3=c,4=d", Saved("fromselect"));
+
+		dtTable.Rows[0]["name"] = "AA";
+		dtTable.Rows.Add(5, "e");
+		List<StatementType> oUpdated = new List<StatementType>();
+		using(CDBConnection dbcConnection = new CDBConnection()) {
+			dbcConnection.Open();
+			m_oDataAccess.UpdateTable(dtTable, ExecuteTests.Command("SELECT id, name FROM fromselect"), dbcConnection,
+				e => Assert.NotNull(e.Command), e => oUpdated.Add(e.StatementType));
+		}
+		Assert.Equal(new[] { StatementType.Update, StatementType.Insert }, oUpdated);
+		Assert.Equal("1=AA,3=c,4=d,5=e", Saved("fromselect"));
+	}
+
+	[Fact]
 	public void UpdateTable_ExplicitCommands_SaveRowsAndCallHandlers() {
 		DataTable dtTable = ChangedTable("explicit");
 		CSQLCommandContainer[] oarrCommands = ExplicitCommands("explicit");

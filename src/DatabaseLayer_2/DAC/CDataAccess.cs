@@ -864,6 +864,7 @@ namespace Telviro.Common.Database.DatabaseLayer
             EDatabaseLib eDatabaseLib = i_dbcConnection.p_eDatabaseLib;
             DevTraceLog(10, "UpdateTable", io_cmCommand);
             using (DbDataAdapter oDataAdapter = CreateDataAdapter(eDatabaseLib, io_cmCommand))
+            using (CreateCommandBuilder(eDatabaseLib, oDataAdapter))
             {
                 UpdateTable_AddEvents(eDatabaseLib, oDataAdapter);
                 oDataAdapter.ContinueUpdateOnError = m_bContinueUpdateOnError;
@@ -1080,6 +1081,31 @@ namespace Telviro.Common.Database.DatabaseLayer
                 break;
             }
             throw new CDatabaseException("CDatabaseLayerDefs", "CreateDataAdapter", CDatabaseException.EErrorCode.eUnspecifiedDatabaseLib);
+        }
+
+        /// <summary>
+        /// Tworzy command builder generujący komendy UpdateCommand, InsertCommand
+        /// i DeleteCommand adaptera na podstawie jego zapytania SQL Select.
+        /// </summary>
+        private static DbCommandBuilder CreateCommandBuilder(EDatabaseLib i_eDatabaseLib, DbDataAdapter i_oDataAdapter)
+        {
+            CUfxAssert.IsNotNull(i_oDataAdapter);
+            switch (i_eDatabaseLib)
+            {
+            case EDatabaseLib.SqlClient:
+                return new SqlCommandBuilder((SqlDataAdapter)i_oDataAdapter);
+            case EDatabaseLib.OracleClient:
+                return new OracleCommandBuilder((OracleDataAdapter)i_oDataAdapter);
+            case EDatabaseLib.OleDb:
+                return new OleDbCommandBuilder((OleDbDataAdapter)i_oDataAdapter);
+            case EDatabaseLib.Entity:
+                CUfxAssert.Impossible("Niezdefioniowany DatabaseLib");
+                break;
+            default:
+                CUfxAssert.Impossible("Niemożliwy warunek switch(i_eDatabaseLib) z wartością({0})", i_eDatabaseLib.ToString());
+                break;
+            }
+            throw new CDatabaseException("CDatabaseLayerDefs", "CreateCommandBuilder", CDatabaseException.EErrorCode.eUnspecifiedDatabaseLib);
         }
 
         private static DbDataAdapter CreateDataAdapter(

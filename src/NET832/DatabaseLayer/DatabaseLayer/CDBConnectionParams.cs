@@ -469,6 +469,7 @@ namespace Telviro.Common.Database.DatabaseLayer
 		{
 			CDBConnectionParams oClone = new CDBConnectionParams();
 
+			oClone.m_sDatabaseId = this.m_sDatabaseId;
 			oClone.m_sProvider = this.m_sProvider;
 			oClone.m_sServer = this.m_sServer;
 			oClone.m_sDatabaseName = this.m_sDatabaseName;
