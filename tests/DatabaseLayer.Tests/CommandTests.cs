@@ -26,24 +26,34 @@ public class CommandTests {
 			oCommand.GetSQLCommandText(EDatabaseLib.Oracle, EDatabaseEngine.Default, EDatabaseEngine.Oracle));
 		Assert.Equal("SELECT a FROM t WHERE id = ? AND x IN (?,?)",
 			oCommand.GetSQLCommandText(EDatabaseLib.OLEDB, EDatabaseEngine.Default));
-		Assert.Equal("SELECT a FROM t WHERE id = @id AND x IN (@id10,@id)",
-			oCommand.GetSQLCommandText(EDatabaseLib.SqlClient, EDatabaseEngine.Default, EDatabaseEngine.SqlClient));
+		Assert.Equal("SELECT a FROM t WHERE id = @id AND x IN (@id10,@id)", oCommand.GetSQLCommandText());
 		Assert.Equal("", oCommand.GetSQLCommandText(EDatabaseLib.SqlClient, EDatabaseEngine.SqlClient));
 
-		using(CDBConnection dbcConnection = new CDBConnection()) {
-			dbcConnection.Open();
-			CSQLCommandContainer oPerEngine = ExecuteTests.Command("SELECT 'default'");
-			Assert.Equal("default", m_oDataAccess.ExecuteScalar(oPerEngine, dbcConnection));
-			oPerEngine.AddSQLCommandText(EDatabaseEngine.Oracle, "SELECT 'oracle'");
-			oPerEngine.AddSQLCommandText(EDatabaseEngine.SqlClient, "SELECT 'sql server'");
-			Assert.Equal("oracle", m_oDataAccess.ExecuteScalar(oPerEngine, dbcConnection));
+		CSQLCommandContainer oPerEngine = ExecuteTests.Command("SELECT 'default'");
+		Assert.Equal("default", m_oDataAccess.ExecuteScalar(oPerEngine));
+		oPerEngine.AddSQLCommandText(EDatabaseEngine.Oracle, "SELECT 'oracle'");
+		oPerEngine.AddSQLCommandText(EDatabaseEngine.SqlClient, "SELECT 'sql server'");
+		Assert.Equal("sql server", m_oDataAccess.ExecuteScalar(oPerEngine));
+		using(CDBConnection dbcOracle = CTestDatabase.Open(CTestDatabase.def_sOracle)) {
+			Assert.Equal("oracle", m_oDataAccess.ExecuteScalar(oPerEngine, dbcOracle));
 		}
 	}
 
 	[Fact]
-	public void TypedParameters_BindEveryTypeAndNull() {
-		m_oDataAccess.ExecuteNonQuery("CREATE TABLE typed (i16 smallint, i32 int, i64 bigint, s nvarchar(10), sf nchar(3),"
-			+ " a varchar(10), af char(3), d date, dt datetime, m decimal(10,2), n int)");
+	public void CommandType_ReachesTheProvider() {
+		CSQLCommandContainer oCommand = ExecuteTests.Command("sp_no_such_procedure");
+		oCommand.p_eCommandType = CommandType.StoredProcedure;
+		CDatabaseException oException = Assert.Throws<CDatabaseException>(() => m_oDataAccess.ExecuteNonQuery(oCommand));
+		Assert.Equal(CDatabaseException.EErrorCode.eExecute_SQLException, oException.p_eErrorCode);
+		Assert.Contains("Could not find stored procedure 'sp_no_such_procedure'", oException.Message);
+	}
+
+	/// <summary> Through SqlClient every value keeps its .NET type; SQLite behind the Oracle
+	/// stand-in gives its own types, so those are compared after conversion. </summary>
+	[Theory]
+	[InlineData(null)]
+	[InlineData(CTestDatabase.def_sOracle)]
+	public void TypedParameters_BindEveryTypeAndNull(string i_sDatabaseId) {
 		CSQLCommandContainer oInsert = ExecuteTests.Command(
 			"INSERT INTO typed VALUES (@i16, @i32, @i64, @s, @sf, @a, @af, @d, @dt, @m, @n)",
 			new CSQLCommandParameter_Int16("@i16", 16),
@@ -59,19 +69,20 @@ public class CommandTests {
 			new CSQLCommandParameter_Int32("@n"));
 		Assert.Equal(DBNull.Value, oInsert.GetSqlCommandParameter("@n").p_oValue);
 		Assert.Null(oInsert.GetSqlCommandParameter("@missing"));
-		Assert.Equal(1, m_oDataAccess.ExecuteNonQuery(oInsert));
 
-		DataRow oRow = m_oDataAccess.ExecuteDataTable("SELECT * FROM typed").Rows[0];
-		Assert.Equal(16, Convert.ToInt32(oRow["i16"]));
-		Assert.Equal(32, Convert.ToInt32(oRow["i32"]));
-		Assert.Equal(64L, Convert.ToInt64(oRow["i64"]));
-		Assert.Equal("ząb", oRow["s"].ToString().TrimEnd());
-		Assert.Equal("sf", oRow["sf"].ToString().TrimEnd());
-		Assert.Equal("ansi", oRow["a"].ToString());
-		Assert.Equal("af", oRow["af"].ToString().TrimEnd());
-		Assert.Equal(new DateTime(2024, 5, 6), Convert.ToDateTime(oRow["d"]));
-		Assert.Equal(new DateTime(2024, 5, 6, 7, 8, 9), Convert.ToDateTime(oRow["dt"]));
-		Assert.Equal(12.34m, Convert.ToDecimal(oRow["m"]));
+		DataRow oRow;
+		using(CDBConnection dbcConnection = CTestDatabase.Open(i_sDatabaseId)) {
+			m_oDataAccess.ExecuteNonQuery("CREATE TABLE typed (i16 smallint, i32 int, i64 bigint, s nvarchar(10), sf nchar(3),"
+				+ " a varchar(10), af char(3), d date, dt datetime, m decimal(10,2), n int)", dbcConnection);
+			Assert.Equal(1, m_oDataAccess.ExecuteNonQuery(oInsert, dbcConnection));
+			oRow = m_oDataAccess.ExecuteDataTable("SELECT * FROM typed", dbcConnection).Rows[0];
+		}
+		object[] oarrExpected = { (short)16, 32, 64L, "ząb", "sf", "ansi", "af",
+			new DateTime(2024, 5, 6), new DateTime(2024, 5, 6, 7, 8, 9), 12.34m };
+		for(int i = 0; i < oarrExpected.Length; i++) {
+			Assert.Equal(oarrExpected[i], i_sDatabaseId == null ? oRow[i]
+				: Convert.ChangeType(oRow[i], oarrExpected[i].GetType()));
+		}
 		Assert.Equal(DBNull.Value, oRow["n"]);
 	}
 }

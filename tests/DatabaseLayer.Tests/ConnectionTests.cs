@@ -1,9 +1,10 @@
 // Jobs 1-3: connection settings, connections and transactions.
 using System.Collections;
 using System.Data;
-using System.Data.OracleClient;
+using System.Data.SqlClient;
 using System.IO;
 
+using SqlServerStandIn;
 using Telviro.Common.Database.DatabaseLayer;
 using Telviro.Interfaces.Common.Database.DatabaseLayer;
 using Xunit;
@@ -51,12 +52,13 @@ public class ConnectionTests {
 		Assert.Equal(CDatabaseException.EErrorCode.eUnspecifiedDatabaseLib, oException.p_eErrorCode);
 	}
 
-	[Fact]
-	public void DefaultConnection_OpensRunsAndCloses() {
-		using(CDBConnection dbcConnection = new CDBConnection()) {
-			dbcConnection.Open();
+	[Theory]
+	[InlineData(null, "Initial Catalog=tests")]
+	[InlineData(CTestDatabase.def_sOracle, "oracle.db")]
+	public void Connection_OpensRunsAndCloses(string i_sDatabaseId, string i_sInConnectionString) {
+		using(CDBConnection dbcConnection = CTestDatabase.Open(i_sDatabaseId)) {
 			Assert.Equal(ConnectionState.Open, dbcConnection.p_oState);
-			Assert.Contains("oracle.db", dbcConnection.p_sConnectionString);
+			Assert.Contains(i_sInConnectionString, dbcConnection.p_sConnectionString);
 			IDbCommand cmCommand = dbcConnection.CreateCommand();
 			cmCommand.CommandText = "SELECT 6 * 7";
 			Assert.Equal(42L, cmCommand.ExecuteScalar());
@@ -67,9 +69,10 @@ public class ConnectionTests {
 
 	[Fact]
 	public void WrappedConnection_RunsInTheCallersTransaction() {
-		CTestDatabase.CreateTable("wrapped");
-		using(OracleConnection cnConnection = new OracleConnection(
-			CDBConnection.p_oDefaultConnectionParams.GetConnectionString())) {
+		using(CDBConnection dbcConnection = CTestDatabase.Open(null)) {
+			CTestDatabase.CreateTable(dbcConnection, "wrapped");
+		}
+		using(SqlConnection cnConnection = new SqlConnection(CDBConnection.p_oDefaultConnectionParams.GetConnectionString())) {
 			cnConnection.Open();
 			IDbTransaction trTransaction = cnConnection.BeginTransaction();
 			using(CDBConnection dbcWrapper = new CDBConnection(cnConnection, trTransaction)) {
@@ -82,19 +85,25 @@ public class ConnectionTests {
 	}
 
 	[Fact]
-	public void FailedOpen_ThrowsConnectionException_AndTurnsPoolingOffUntilAGoodOpen() {
-		CDBConnectionParams oBadParams = CTestDatabase.OracleParams(
-			Path.Combine(CTestDatabase.sm_sFolder, "missing", "none.db"));
-		CDBConnection dbcBad = new CDBConnection(oBadParams);
-		CDatabaseConnectionException oException = Assert.Throws<CDatabaseConnectionException>(() => dbcBad.Open());
-		Assert.Equal(CDatabaseException.EErrorCode.eConnection_OpenException, oException.p_eErrorCode);
-		Assert.IsType<OracleException>(oException.InnerException);
-		Assert.False(CDBConnection.p_oDefaultConnectionParams.p_bPooling);
+	public void OpenWhereNothingListens_ThrowsConnectionException_AndTurnsPoolingOffUntilAGoodOpen() {
+		int nPort = CTestDatabase.FreePort();
+		CDBConnectionParams oOffline = CTestDatabase.SqlServerParams(nPort);
+		oOffline.p_sDatabaseId = "offline";
+		oOffline.p_nTimeOut = 1;
+		CDBConnection.SetInstanceConnectionParams(oOffline);
 
-		using(CDBConnection dbcGood = new CDBConnection()) {
-			dbcGood.Open();
-		}
+		CDatabaseConnectionException oException = Assert.Throws<CDatabaseConnectionException>(
+			() => new CDBConnection("offline").Open());
+		Assert.Equal(CDatabaseException.EErrorCode.eConnection_OpenException, oException.p_eErrorCode);
+		Assert.IsType<SqlException>(oException.InnerException);
+		Assert.Contains("Pooling=False", new CDBConnection("offline").p_oConnectionParams.GetConnectionString());
 		Assert.True(CDBConnection.p_oDefaultConnectionParams.p_bPooling);
+
+		using(CTdsServer oServer = CTestDatabase.StartServer(nPort))
+		using(CDBConnection dbcConnection = CTestDatabase.Open("offline")) {
+			Assert.Contains("Pooling=False", dbcConnection.p_sConnectionString);
+		}
+		Assert.True(new CDBConnection("offline").p_oConnectionParams.p_bPooling);
 	}
 
 	[Fact]
@@ -106,12 +115,13 @@ public class ConnectionTests {
 		oBroken.p_sDatabaseId = "broken";
 		CDBConnection.SetInstanceConnectionParams(oBroken);
 
-		using(CDBConnection dbcSecond = new CDBConnection("second")) {
-			dbcSecond.Open();
+		using(CDBConnection dbcSecond = CTestDatabase.Open("second")) {
 			Assert.Contains("second.db", dbcSecond.p_sConnectionString);
 			m_oDataAccess.ExecuteNonQuery("CREATE TABLE only_in_second (id INTEGER)", dbcSecond);
 		}
-		Assert.Throws<CDatabaseException>(() => m_oDataAccess.ExecuteScalar("SELECT count(*) FROM only_in_second"));
+		using(CDBConnection dbcOracle = CTestDatabase.Open(CTestDatabase.def_sOracle)) {
+			Assert.Throws<CDatabaseException>(() => m_oDataAccess.ExecuteScalar("SELECT count(*) FROM only_in_second", dbcOracle));
+		}
 
 		Assert.Throws<CDatabaseConnectionException>(() => new CDBConnection("broken").Open());
 		Assert.True(CDBConnection.p_oDefaultConnectionParams.p_bPooling);
@@ -125,11 +135,12 @@ public class ConnectionTests {
 		Assert.Equal(CDatabaseException.EErrorCode.eUnspecifiedConnectionParameters, oCause.p_eErrorCode);
 	}
 
-	[Fact]
-	public void Transactions_CommitRollbackAndRollbackOnDispose() {
-		CTestDatabase.CreateTable("tx");
-		using(CDBConnection dbcConnection = new CDBConnection()) {
-			dbcConnection.Open();
+	[Theory]
+	[InlineData(null)]
+	[InlineData(CTestDatabase.def_sOracle)]
+	public void Transactions_CommitRollbackAndRollbackOnDispose(string i_sDatabaseId) {
+		using(CDBConnection dbcConnection = CTestDatabase.Open(i_sDatabaseId)) {
+			CTestDatabase.CreateTable(dbcConnection, "tx");
 			dbcConnection.BeginTransaction();
 			m_oDataAccess.ExecuteNonQuery("INSERT INTO tx VALUES (1, 'rolled back')", dbcConnection);
 			dbcConnection.RollbackTransaction();
@@ -141,9 +152,11 @@ public class ConnectionTests {
 			dbcConnection.BeginTransaction();
 			m_oDataAccess.ExecuteNonQuery("INSERT INTO tx VALUES (3, 'left open')", dbcConnection);
 		}
-		DataTable dtRows = m_oDataAccess.ExecuteDataTable("SELECT name FROM tx");
-		Assert.Single(dtRows.Rows);
-		Assert.Equal("committed", dtRows.Rows[0]["name"]);
+		using(CDBConnection dbcConnection = CTestDatabase.Open(i_sDatabaseId)) {
+			DataTable dtRows = m_oDataAccess.ExecuteDataTable("SELECT name FROM tx", dbcConnection);
+			Assert.Single(dtRows.Rows);
+			Assert.Equal("committed", dtRows.Rows[0]["name"]);
+		}
 	}
 }
 }
