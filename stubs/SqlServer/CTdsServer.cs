@@ -265,6 +265,9 @@ internal sealed class CTdsSession {
 		catch(CTdsError e) {
 			oWriter.Error(e.p_nNumber, e.Message);
 		}
+		catch(Exception e) { // a value that does not convert, as SQL Server's conversion errors
+			oWriter.Error(0, e.Message);
+		}
 		if(bRpc) {
 			oWriter.ReturnStatus(0);
 		}

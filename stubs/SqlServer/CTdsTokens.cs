@@ -35,6 +35,8 @@ internal sealed class CTdsWriter {
 
 	private readonly MemoryStream m_oStream = new MemoryStream();
 	private readonly BinaryWriter m_oWriter;
+	/// <summary> Length up to the last whole token that an error keeps (no half result set). </summary>
+	private long m_nCompleteLength;
 
 	public CTdsWriter() {
 		m_oWriter = new BinaryWriter(m_oStream);
@@ -67,6 +69,7 @@ internal sealed class CTdsWriter {
 		m_oWriter.Write(i_nType);
 		m_oWriter.Write(i_oarrNewValue);
 		m_oWriter.Write(i_oarrOldValue);
+		m_nCompleteLength = m_oStream.Length;
 	}
 
 	public void LoginAck() {
@@ -84,10 +87,12 @@ internal sealed class CTdsWriter {
 		m_oWriter.Write(i_nStatus);
 		m_oWriter.Write(i_nCommand);
 		m_oWriter.Write(i_nRowCount);
+		m_nCompleteLength = m_oStream.Length;
 	}
 
 	public void Error(int i_nNumber, string i_sMessage) {
 		p_bError = true;
+		m_oStream.SetLength(m_nCompleteLength);
 		byte[] oarrMessage = Encoding.Unicode.GetBytes(i_sMessage);
 		byte[] oarrServer = BVarChar("SqlServerStandIn");
 		m_oWriter.Write((byte)0xAA);

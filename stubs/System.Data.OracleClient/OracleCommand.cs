@@ -48,7 +48,11 @@ public sealed class OracleCommand : DbCommand {
 		set { m_oTransaction = value; }
 	}
 
+	/// <summary> Interrupts what runs on the connection's SQLite database. </summary>
 	public override void Cancel() {
+		if(m_oConnection != null && m_oConnection.State == ConnectionState.Open) {
+			SQLitePCL.raw.sqlite3_interrupt(m_oConnection.p_oSqliteConnection.Handle);
+		}
 	}
 
 	public override void Prepare() {
