@@ -82,7 +82,7 @@ internal sealed class CTdsSession {
 	private readonly string m_sDataFolder;
 	private readonly BlockingCollection<CMessage> m_oMessages = new BlockingCollection<CMessage>();
 	private readonly object m_oCancelLock = new object();
-	private SqliteCommand m_oRunningCommand;
+	private bool m_bRunning;
 	private bool m_bCancelled;
 	private SqliteConnection m_oDatabase;
 	private SqliteTransaction m_oTransaction;
@@ -112,7 +112,7 @@ internal sealed class CTdsSession {
 				if(oMessage.m_nType == def_nAttention) {
 					lock(m_oCancelLock) {
 						m_bCancelled = true;
-						if(m_oRunningCommand != null) {
+						if(m_bRunning) {
 							SQLitePCL.raw.sqlite3_interrupt(m_oDatabase.Handle);
 						}
 					}
@@ -427,7 +427,7 @@ internal sealed class CTdsSession {
 				if(m_bCancelled) {
 					throw new OperationCanceledException();
 				}
-				m_oRunningCommand = oCommand;
+				m_bRunning = true;
 			}
 			try {
 				using(SqliteDataReader oReader = oCommand.ExecuteReader(m_bSchemaOnly ? CommandBehavior.SchemaOnly : CommandBehavior.Default)) {
@@ -462,7 +462,7 @@ internal sealed class CTdsSession {
 			}
 			finally {
 				lock(m_oCancelLock) {
-					m_oRunningCommand = null;
+					m_bRunning = false;
 				}
 			}
 		}
