@@ -212,12 +212,13 @@ internal sealed class CTdsSession {
 
 	private void Answer(CMessage i_oMessage) {
 		CTdsWriter oWriter = new CTdsWriter();
+		BinaryReader oReader = new BinaryReader(new MemoryStream(i_oMessage.m_oarrPayload), Encoding.Unicode);
 		switch(i_oMessage.m_nType) {
 			case def_nPrelogin :
 				Send(PreloginResponse());
 				return;
 			case def_nLogin7 :
-				Login(new BinaryReader(new MemoryStream(i_oMessage.m_oarrPayload), Encoding.Unicode), oWriter);
+				Login(oReader, oWriter);
 				Send(oWriter.ToArray());
 				return;
 			case def_nAttention :
@@ -229,7 +230,6 @@ internal sealed class CTdsSession {
 				return;
 		}
 
-		BinaryReader oReader = new BinaryReader(new MemoryStream(i_oMessage.m_oarrPayload), Encoding.Unicode);
 		oReader.BaseStream.Position = oReader.ReadInt32(); // ALL_HEADERS
 		if((i_oMessage.m_nStatus & def_nStatusResetConnection) != 0) {
 			EndTransaction(false, null);
