@@ -158,5 +158,16 @@ public class ConnectionTests {
 			Assert.Equal("committed", dtRows.Rows[0]["name"]);
 		}
 	}
+
+	[Fact]
+	public void Dispose_WhenTheRollbackOfALeftTransactionFails_StillClosesTheConnection() {
+		IDbConnection cnConnection;
+		using(CDBConnection dbcConnection = CTestDatabase.Open(CTestDatabase.def_sOracle)) {
+			cnConnection = dbcConnection.p_cnConnection;
+			dbcConnection.BeginTransaction();
+			m_oDataAccess.ExecuteNonQuery("COMMIT", dbcConnection);
+		}
+		Assert.Equal(ConnectionState.Closed, cnConnection.State);
+	}
 }
 }

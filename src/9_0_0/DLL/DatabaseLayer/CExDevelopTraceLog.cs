@@ -58,6 +58,14 @@ namespace Telviro.Common.Database.DatabaseLayer
             oStringBuilder.Append(i_oException.Source);
             oStringBuilder.Append(": \t");
             oStringBuilder.Append(i_oException.Message);
+            if (i_sParams != null)
+            {
+                for (int i = 0; i < i_sParams.Length; i++)
+                {
+                    oStringBuilder.Append(", ");
+                    oStringBuilder.Append(i_sParams[i]);
+                }
+            }
 
             base.Log(1, oStringBuilder.ToString());
 

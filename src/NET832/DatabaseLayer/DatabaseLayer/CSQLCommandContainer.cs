@@ -431,7 +431,7 @@ namespace Telviro.Common.Database.DatabaseLayer
 		/// Ekstrahuje nazwę parametru z fragmentu zapytania.
 		/// </summary>
 		/// <param name="i_sParamString">Fragment zapytania następujący po znaku @.</param>
-		/// <returns>nazwa parametru poprzedzona znakiem @; null dla pustego fragmentu</returns>
+		/// <returns>nazwa parametru poprzedzona znakiem @; null dla pustego fragmentu lub fragmentu bez nazwy</returns>
 		private static string ReplaceCommandParameterPrefix_OleDB_ExtractParams_ExtractParamName(string i_sParamString)
 		{
 			CUfxAssert.StringNotEmpty(i_sParamString, "W zapytaniu było @@ lub zapytanie kończyło się @");
@@ -443,6 +443,9 @@ namespace Telviro.Common.Database.DatabaseLayer
 			string strParams = "@";
 			
 			int nSpIndex = i_sParamString.IndexOfAny(CDatabaseLayerDefs.def_oOleDbParamSp);
+			//Znak @ bez nazwy parametru (np. "@ ") nie jest parametrem.
+			if (nSpIndex == 0)
+				return null;
 			if (nSpIndex > 0)
 			{
 				strParams += i_sParamString.Substring(0, nSpIndex);

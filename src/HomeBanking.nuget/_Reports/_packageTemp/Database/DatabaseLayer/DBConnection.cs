@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using System.Data.OleDb;
 using System.Data.OracleClient;
 using System.Text;
+using System.Threading;
 
 using Telviro.Interfaces.Common.Database.DatabaseLayer;
 using Telviro.Common.Base.CoreUtils;
@@ -479,6 +480,10 @@ public class CDBConnection : CDisposableCore
             {
             RollbackTransaction();
             }
+          catch (Exception exc)
+            {
+            LogException(exc);    // blad rollbacku nie moze zatrzymac zamkniecia polaczenia
+            }
           finally
             {
             if (m_trTransaction != null)
@@ -518,9 +523,9 @@ public class CDBConnection : CDisposableCore
       {
       CUfxAssert.IsNotNull(i_oEventArgs);
       if( i_oEventArgs.CurrentState == ConnectionState.Open )
-        sm_nOpenedConnections++;
+        Interlocked.Increment(ref sm_nOpenedConnections);
       if( i_oEventArgs.CurrentState == ConnectionState.Closed )
-        sm_nClosedConnections++;
+        Interlocked.Increment(ref sm_nClosedConnections);
       DevTraceLog( 10, String.Format("OnStateChange: \t{0}", m_cnConnection.State) );
       DevTraceLog( 10, String.Format("Opened connections: \t{0}", sm_nOpenedConnections) );
       DevTraceLog( 10, String.Format("Closed connections: \t{0}", sm_nClosedConnections) );
