@@ -284,9 +284,9 @@ namespace Telviro.Common.Database.DatabaseLayer
 				switch(m_eDatabaseLib)
 				{
 				case EDatabaseLib.SqlClient:
-					this.p_eDatabaseEngine = EDatabaseEngine.SqlClient;
+					this.p_eDatabaseEngine = EDatabaseEngine.MsSQL;
 					break;
-				case EDatabaseLib.Oracle:
+				case EDatabaseLib.OracleClient:
 					this.p_eDatabaseEngine = EDatabaseEngine.Oracle;
 					break;
 				}
@@ -445,9 +445,9 @@ namespace Telviro.Common.Database.DatabaseLayer
 			{
 			case EDatabaseLib.SqlClient:
 				return GetSqlConnectionString();
-			case EDatabaseLib.OLEDB:
+			case EDatabaseLib.OleDb:
 				return GetOleDbConnectionString();
-			case EDatabaseLib.Oracle:
+			case EDatabaseLib.OracleClient:
 				return GetOracleConnectionString();
 			
 			case EDatabaseLib.Unspecified:
@@ -502,7 +502,7 @@ namespace Telviro.Common.Database.DatabaseLayer
 		{
 			switch(i_eDatabaseEngine)
 			{
-			case EDatabaseEngine.SqlClient:
+			case EDatabaseEngine.MsSQL:
 				return "SQLOLEDB";
 
 			case EDatabaseEngine.Oracle:

@@ -1073,7 +1073,7 @@ namespace Telviro.Common.Database.DatabaseLayer
                 return new OracleDataAdapter((OracleCommand)i_cmCommand);
             case EDatabaseLib.OleDb:
                 return new OleDbDataAdapter((OleDbCommand)i_cmCommand);
-            case EDatabaseLib.Entity:
+            case EDatabaseLib.Unspecified:
                 CUfxAssert.Impossible("Niezdefioniowany DatabaseLib");
                 break;
             default:
@@ -1098,7 +1098,7 @@ namespace Telviro.Common.Database.DatabaseLayer
                 return new OracleCommandBuilder((OracleDataAdapter)i_oDataAdapter);
             case EDatabaseLib.OleDb:
                 return new OleDbCommandBuilder((OleDbDataAdapter)i_oDataAdapter);
-            case EDatabaseLib.Entity:
+            case EDatabaseLib.Unspecified:
                 CUfxAssert.Impossible("Niezdefioniowany DatabaseLib");
                 break;
             default:
@@ -1141,7 +1141,7 @@ namespace Telviro.Common.Database.DatabaseLayer
                 oSQLDataAdapter.DeleteCommand = (OleDbCommand)i_cmDeleteCommand;
                 return oSQLDataAdapter;
             }
-            case EDatabaseLib.Entity:
+            case EDatabaseLib.Unspecified:
                 CUfxAssert.Impossible("Niezdefioniowany DatabaseLib");
                 break;
             default:
@@ -1168,7 +1168,7 @@ namespace Telviro.Common.Database.DatabaseLayer
                 ((OracleDataAdapter)io_oDataAdapter).RowUpdating += DataAdapter_OracleRowUpdating;
                 ((OracleDataAdapter)io_oDataAdapter).RowUpdated += DataAdapter_OracleRowUpdated;
                 break;
-            case EDatabaseLib.Entity:
+            case EDatabaseLib.Unspecified:
                 CUfxAssert.Impossible("Niezdefioniowany DatabaseLib");
                 break;
             default:

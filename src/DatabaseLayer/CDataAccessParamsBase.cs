@@ -32,7 +32,7 @@ namespace Telviro.Common.Database.DatabaseLayer
         {
             CUfxAssert.StringNotEmpty(i_sSQLCommand);
             CSQLCommandContainer sqlCommandContainer = new CSQLCommandContainer();
-            sqlCommandContainer.AddSQLCommandText(EDatabaseEngine.e_Default, i_sSQLCommand);
+            sqlCommandContainer.AddSQLCommandText(EDatabaseEngine.Default, i_sSQLCommand);
 
             return sqlCommandContainer;
         }
@@ -84,16 +84,16 @@ namespace Telviro.Common.Database.DatabaseLayer
 
             switch (i_eDatabaseLib)
             {
-                case EDatabaseLib.e_MsSQL:
+                case EDatabaseLib.SqlClient:
                     UpdateSQLCommandParametersContainer_MsSQL(i_eDatabaseEngine, io_cmCommand, i_oSQLCommandContainer.p_eCommandType, arrSQLCommandParameterCollection);
                     break;
-                case EDatabaseLib.e_Oracle:
+                case EDatabaseLib.OracleClient:
                     UpdateSQLCommandParametersContainer_Oracle(i_eDatabaseEngine, io_cmCommand, i_oSQLCommandContainer.p_eCommandType, arrSQLCommandParameterCollection);
                     break;
-                case EDatabaseLib.e_OLEDB:
+                case EDatabaseLib.OleDb:
                     UpdateSQLCommandParametersContainer_OLEDB(i_eDatabaseEngine, io_cmCommand, i_oSQLCommandContainer.p_eCommandType, arrSQLCommandParameterCollection);
                     break;
-                case EDatabaseLib.e_Unspecified:
+                case EDatabaseLib.Unspecified:
                     bLibIsOk = false;
                     CUfxAssert.Impossible("Niezdefioniowany DatabaseLib");
                     break;
@@ -130,7 +130,7 @@ namespace Telviro.Common.Database.DatabaseLayer
                 string sCommandText = i_oSQLCommandContainer.GetSQLCommandText(i_eDatabaseLib, i_eDatabaseEngine);
                 if(CStringExt.IsNullOrEmpty(sCommandText))
                 {
-                    sCommandText = i_oSQLCommandContainer.GetSQLCommandText(i_eDatabaseLib, EDatabaseEngine.e_Default, i_eDatabaseEngine);
+                    sCommandText = i_oSQLCommandContainer.GetSQLCommandText(i_eDatabaseLib, EDatabaseEngine.Default, i_eDatabaseEngine);
                 }
                 io_cmCommand.CommandText = sCommandText;
                 io_cmCommand.CommandType = i_oSQLCommandContainer.p_eCommandType;
@@ -159,16 +159,16 @@ namespace Telviro.Common.Database.DatabaseLayer
             bool bLibIsOk = true;
             switch (i_eDatabaseLib)
             {
-                case EDatabaseLib.e_MsSQL:
+                case EDatabaseLib.SqlClient:
                     AddSQLCommandParameters_Params_MsSQL(i_eDatabaseEngine, io_cmCommand, i_oSQLCommandContainer.p_eCommandType, arrSQLCommandParameterCollection);
                     break;
-                case EDatabaseLib.e_Oracle:
+                case EDatabaseLib.OracleClient:
                     AddSQLCommandParameters_Params_Oracle(i_eDatabaseEngine, io_cmCommand, i_oSQLCommandContainer.p_eCommandType, arrSQLCommandParameterCollection);
                     break;
-                case EDatabaseLib.e_OLEDB:
+                case EDatabaseLib.OleDb:
                     AddSQLCommandParameters_Params_OLEDB(i_eDatabaseEngine, io_cmCommand, i_oSQLCommandContainer.p_eCommandType, arrSQLCommandParameterCollection);
                     break;
-                case EDatabaseLib.e_Unspecified:
+                case EDatabaseLib.Unspecified:
                     bLibIsOk = false;
                     CUfxAssert.Impossible("Niezdefioniowany DatabaseLib");
                     break;

@@ -307,11 +307,11 @@ namespace Telviro.Common.Database.DatabaseLayer
 
 			switch(i_eDatabaseLib)
 			{
-			case EDatabaseLib.OLEDB:
+			case EDatabaseLib.OleDb:
 				return ReplaceCommandParameterPrefix_OleDB(i_sSQLCommand);
 
 			case EDatabaseLib.SqlClient:
-			case EDatabaseLib.Oracle:
+			case EDatabaseLib.OracleClient:
 				return ReplaceCommandParameterPrefix_SQL_Oracle(i_eDatabaseEngine, i_sSQLCommand);
 
 			
@@ -501,7 +501,7 @@ namespace Telviro.Common.Database.DatabaseLayer
 			case EDatabaseEngine.Default:
 				return 0;
 
-			case EDatabaseEngine.SqlClient:
+			case EDatabaseEngine.MsSQL:
 				return 1;
 
 			case EDatabaseEngine.Oracle:

@@ -422,7 +422,7 @@ public class CDBConnection : CDisposableCore
       if (m_oConnectionParams != null)
         return m_oConnectionParams.p_eDatabaseLib;
       else
-        return EDatabaseLib.eUndefined;
+        return EDatabaseLib.Unspecified;
       }
     }
   //-----------------------------------------------------------------------------
@@ -433,7 +433,7 @@ public class CDBConnection : CDisposableCore
       if (m_oConnectionParams != null)
         return m_oConnectionParams.p_eDatabaseEngine;
       else
-        return EDatabaseEngine.eUndefined;
+        return EDatabaseEngine.Unspecified;
       }
     }
   //-----------------------------------------------------------------------------
@@ -554,28 +554,28 @@ public class CDBConnection : CDisposableCore
     EDatabaseLib eDatabaseLib = i_oConnectionParams.p_eDatabaseLib;
     switch(eDatabaseLib)
       {
-      case EDatabaseLib.eSQL:
+      case EDatabaseLib.SqlClient:
         m_cnConnection = new SqlConnection(i_oConnectionParams.GetConnectionString());
         SqlConnection oSqlConnection = m_cnConnection as SqlConnection;
         oSqlConnection.StateChange += OnStateChange;
         oSqlConnection.InfoMessage += SqlOnInfoMessage;
         DevTraceLog(10, "CDBConnection(): CSqlConnectionParams");
         return;
-      case EDatabaseLib.eOLEDB:
+      case EDatabaseLib.OleDb:
         m_cnConnection = new OleDbConnection(i_oConnectionParams.GetConnectionString());
         OleDbConnection oOleDbConnection = m_cnConnection as OleDbConnection;
         oOleDbConnection.StateChange += OnStateChange;
         oOleDbConnection.InfoMessage += OleDbOnInfoMessage;
         DevTraceLog(10, "CDBConnection(): COleDbConnectionParams");
         return;
-       case EDatabaseLib.eOracle:
+       case EDatabaseLib.OracleClient:
           m_cnConnection = new OracleConnection(i_oConnectionParams.GetConnectionString());
           OracleConnection oOracleConnection = m_cnConnection as OracleConnection;
           oOracleConnection.StateChange += OnStateChange;
           oOracleConnection.InfoMessage += OracleOnInfoMessage;
           DevTraceLog(10, "CDBConnection(): COracleConnectionParams");
        return;
-       case EDatabaseLib.eUndefined:
+       case EDatabaseLib.Unspecified:
           CUfxAssert.Impossible("Niezdefioniowany DatabaseLib");
        break;
        default:

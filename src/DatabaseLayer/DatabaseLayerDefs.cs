@@ -60,13 +60,13 @@ public class CDatabaseLayerDefs {
 	internal static string
 	GetCommandParameterPrefix(EDatabaseEngine i_eDatabaseEngine) {
 		switch(i_eDatabaseEngine) {
-			case EDatabaseEngine.Common :
+			case EDatabaseEngine.Default :
 				return CCommandParameterPrefix.def_sCommon;
 			case EDatabaseEngine.MsSQL :
 				return CCommandParameterPrefix.def_sMsSQL;
 			case EDatabaseEngine.Oracle :
 				return CCommandParameterPrefix.def_sOracle;
-			case EDatabaseEngine.unspecified :
+			case EDatabaseEngine.Unspecified :
 				CUfxAssert.Impossible(
 					"Niezdefioniowany DatabaseEngine");
 				break;
@@ -88,7 +88,7 @@ public class CDatabaseLayerDefs {
 	GetParameterPrefix(EDatabaseEngine i_eDatabaseEngine,
 			bool i_bIsStoredProcedureCmd) {
 		switch(i_eDatabaseEngine) {
-			case EDatabaseEngine.Common :
+			case EDatabaseEngine.Default :
 				return i_bIsStoredProcedureCmd
 					? CSP_ParameterPrefix.def_sCommon
 					: CParameterPrefix.def_sCommon;
@@ -100,7 +100,7 @@ public class CDatabaseLayerDefs {
 				return i_bIsStoredProcedureCmd
 					? CSP_ParameterPrefix.def_sOracle
 					: CParameterPrefix.def_sOracle;
-			case EDatabaseEngine.unspecified :
+			case EDatabaseEngine.Unspecified :
 				CUfxAssert.Impossible(
 					"Niezdefioniowany DatabaseEngine");
 				break;

@@ -62,7 +62,7 @@ internal static class CTestDatabase {
 
 	public static CDBConnectionParams OracleParams(string i_sFile) {
 		CDBConnectionParams oParams = new CDBConnectionParams();
-		oParams.p_eDatabaseLib = EDatabaseLib.Oracle;
+		oParams.p_eDatabaseLib = EDatabaseLib.OracleClient;
 		oParams.p_sServer = i_sFile;
 		oParams.p_sUserName = "scott";
 		oParams.p_sPasswd = "tiger";

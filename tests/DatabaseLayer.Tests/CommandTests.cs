@@ -23,16 +23,16 @@ public class CommandTests {
 		Assert.False(oCommand.p_bIsEmptyCommandText);
 
 		Assert.Equal("SELECT a FROM t WHERE id = :id AND x IN (:id10,:id)",
-			oCommand.GetSQLCommandText(EDatabaseLib.Oracle, EDatabaseEngine.Default, EDatabaseEngine.Oracle));
+			oCommand.GetSQLCommandText(EDatabaseLib.OracleClient, EDatabaseEngine.Default, EDatabaseEngine.Oracle));
 		Assert.Equal("SELECT a FROM t WHERE id = ? AND x IN (?,?)",
-			oCommand.GetSQLCommandText(EDatabaseLib.OLEDB, EDatabaseEngine.Default));
+			oCommand.GetSQLCommandText(EDatabaseLib.OleDb, EDatabaseEngine.Default));
 		Assert.Equal("SELECT a FROM t WHERE id = @id AND x IN (@id10,@id)", oCommand.GetSQLCommandText());
-		Assert.Equal("", oCommand.GetSQLCommandText(EDatabaseLib.SqlClient, EDatabaseEngine.SqlClient));
+		Assert.Equal("", oCommand.GetSQLCommandText(EDatabaseLib.SqlClient, EDatabaseEngine.MsSQL));
 
 		CSQLCommandContainer oPerEngine = ExecuteTests.Command("SELECT 'default'");
 		Assert.Equal("default", m_oDataAccess.ExecuteScalar(oPerEngine));
 		oPerEngine.AddSQLCommandText(EDatabaseEngine.Oracle, "SELECT 'oracle'");
-		oPerEngine.AddSQLCommandText(EDatabaseEngine.SqlClient, "SELECT 'sql server'");
+		oPerEngine.AddSQLCommandText(EDatabaseEngine.MsSQL, "SELECT 'sql server'");
 		Assert.Equal("sql server", m_oDataAccess.ExecuteScalar(oPerEngine));
 		using(CDBConnection dbcOracle = CTestDatabase.Open(CTestDatabase.def_sOracle)) {
 			Assert.Equal("oracle", m_oDataAccess.ExecuteScalar(oPerEngine, dbcOracle));

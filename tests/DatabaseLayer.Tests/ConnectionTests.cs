@@ -34,14 +34,14 @@ public class ConnectionTests {
 		Assert.Equal("Server=srv;Initial Catalog=db;User id=usr;Password=pwd;Connection Timeout=5;"
 			+ "Min Pool Size=1;Max Pool Size=7;Pooling=False;Application Name = \"app\";", oParams.GetConnectionString());
 
-		oParams.p_eDatabaseLib = EDatabaseLib.OLEDB;
+		oParams.p_eDatabaseLib = EDatabaseLib.OleDb;
 		Assert.Equal("Provider=SQLOLEDB;Data Source=srv;Initial Catalog=db;User id=usr;Password=pwd;"
 			+ "Connection Timeout=5;Application Name = \"app\";", oParams.GetConnectionString());
 		oParams.p_eDatabaseEngine = EDatabaseEngine.Oracle;
 		Assert.Equal("Provider=MSDAORA;Data Source=srv;User id=usr;Password=pwd;Connection Timeout=5;"
 			+ "Application Name = \"app\";", oParams.GetConnectionString());
 
-		oParams.p_eDatabaseLib = EDatabaseLib.Oracle;
+		oParams.p_eDatabaseLib = EDatabaseLib.OracleClient;
 		Assert.Equal("Data Source=srv;User id=usr;Password=pwd;Application Name = \"app\";", oParams.GetConnectionString());
 		CDBConnectionParams oClone = oParams.Clone();
 		Assert.Equal(oParams.GetConnectionString(), oClone.GetConnectionString());
