@@ -583,7 +583,7 @@ namespace Telviro.Common.Database.DatabaseLayer
 			sbStringBuilder.Append(m_sProvider);
 			sbStringBuilder.Append(def_sSeparatorString);
 
-			sbStringBuilder.Append("Data Source=");
+			sbStringBuilder.Append(def_sOleDbServerString);
 			sbStringBuilder.Append(m_sServer);
 			sbStringBuilder.Append(def_sSeparatorString);
 

@@ -1034,12 +1034,12 @@ namespace Telviro.Common.Database.DatabaseLayer
             throw i_oException;
         }
 
-        private static void DevTraceLog(int i_nLevelString, string i_sMessage)
+        private static void DevTraceLog(int i_nLevel, string i_sMessage)
         {
-            CDBConnection.DevTraceLog(i_nLevelString, i_sMessage);
+            CDBConnection.DevTraceLog(i_nLevel, i_sMessage);
         }
 
-        private static void DevTraceLog(int i_nLevelString, string i_sMessage, IDbCommand io_cmCommand)
+        private static void DevTraceLog(int i_nLevel, string i_sMessage, IDbCommand io_cmCommand)
         {
             const int cInitialStringBuilderCapacity = 1024;
             StringBuilder sbLog = new StringBuilder(cInitialStringBuilderCapacity);
@@ -1059,7 +1059,7 @@ namespace Telviro.Common.Database.DatabaseLayer
                 sbLog.Append(io_cmCommand.CommandTimeout);
             }
 
-            CDBConnection.DevTraceLog(i_nLevelString, sbLog.ToString());
+            CDBConnection.DevTraceLog(i_nLevel, sbLog.ToString());
         }
 
         private static DbDataAdapter CreateDataAdapter(EDatabaseLib i_eDatabaseLib, IDbCommand i_cmCommand)

@@ -367,7 +367,7 @@ public class CDBConnection : CDisposableCore
       sb.AppendFormat("{0}on line ", oSqlException.Message);
       sb.AppendFormat("{0}.\n", oSqlException.LineNumber);
 
-      SqlErrorCollection colSqlErrorCollection = ((SqlException) i_oException).Errors;
+      SqlErrorCollection colSqlErrorCollection = oSqlException.Errors;
       if (colSqlErrorCollection != null)
         {
         sb.AppendFormat("{0}Errors collection contains:\n", LOG_SPACER);
@@ -496,7 +496,7 @@ public class CDBConnection : CDisposableCore
         }
       if (m_cnConnection != null)
         {
-        DevTraceLog(10, String.Format("Dispose({0}): Closing connection[state] = {1}", i_bDisposing, Enum.Parse(typeof(ConnectionState), m_cnConnection.State.ToString())));
+        DevTraceLog(10, String.Format("Dispose({0}): Closing connection[state] = {1}", i_bDisposing, m_cnConnection.State));
         if (m_cnConnection.State != ConnectionState.Closed) 
           try
             {
@@ -594,12 +594,12 @@ public class CDBConnection : CDisposableCore
     LogException(i_oException);
     SqlException oSqlException = i_oException as SqlException;
     string sFunctionName = i_eFunction.ToString();
-    string sClassName = sFunctionName.TrimStart('e');
+    string sMethodName = sFunctionName.TrimStart('e');
     var eErrorCode = CDatabaseException.EErrorCode.eConnection_OtherException;
     switch (i_eFunction)
       {
       case EFunction.eOpen:
-        throw new CDatabaseConnectionException("CDBConnection", sClassName, "", "", "", i_oException, false);
+        throw new CDatabaseConnectionException("CDBConnection", sMethodName, "", "", "", i_oException, false);
 
       case EFunction.eClose:
         eErrorCode = CDatabaseException.EErrorCode.eConnection_CloseException;
@@ -620,7 +620,7 @@ public class CDBConnection : CDisposableCore
         eErrorCode = CDatabaseException.EErrorCode.eConnection_RollbackTransException;
         break;
       }
-    throw new CDatabaseException("CDBConnection", sClassName, eErrorCode, "", "", "", i_oException, true);
+    throw new CDatabaseException("CDBConnection", sMethodName, eErrorCode, "", "", "", i_oException, true);
     }
 
   #endregion

@@ -88,8 +88,7 @@ public class CDatabaseException : CExceptionBase
   public static void ChangeLogDir(string i_sDirectory)
     {
     CUfxAssert.StringNotEmpty(i_sDirectory);
-    CTraceWriter TraceWriter = sm_oErrorLog;
-    TraceWriter.ChangeLogDir(i_sDirectory);
+    sm_oErrorLog.ChangeLogDir(i_sDirectory);
     }
   #endregion
 
