@@ -1,4 +1,4 @@
-// Job 10: CSQLCommandContainer texts per engine, parameter prefix rewriting and typed parameters.
+// CSQLCommandContainer texts per engine, parameter prefix rewriting and typed parameters.
 using System;
 using System.Data;
 

@@ -1,4 +1,4 @@
-// Jobs 1-3: connection settings, connections and transactions.
+// Connection settings, connections and transactions.
 using System.Collections;
 using System.Data;
 using System.Data.SqlClient;

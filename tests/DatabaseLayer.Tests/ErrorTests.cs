@@ -1,4 +1,4 @@
-// Jobs 11-12: errors with their codes and logs, and the trace logs.
+// Errors with their codes and logs, and the trace logs.
 using System.Data;
 using System.Data.OracleClient;
 using System.Data.SqlClient;

@@ -1,4 +1,4 @@
-// Jobs 4-7: ExecuteDataTable, ExecuteNonQuery, ExecuteScalar and ExecuteReader, on their own
+// ExecuteDataTable, ExecuteNonQuery, ExecuteScalar and ExecuteReader, on their own
 // connection (the default database) and on a given one (SqlClient and Oracle).
 using System;
 using System.Data;

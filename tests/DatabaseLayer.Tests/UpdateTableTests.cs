@@ -1,4 +1,4 @@
-// Jobs 8-9: UpdateTable saving a DataTable's inserted, changed and deleted rows.
+// UpdateTable saving a DataTable's inserted, changed and deleted rows.
 using System.Collections.Generic;
 using System.Data;
 
